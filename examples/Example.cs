@@ -6,7 +6,7 @@ using WinLogonConfig;
 public static class Example {
 	public static int Main(string[] args) {
 		if (args.Length < 4) {
-			Console.WriteLine("usage: mono Example.exe CONFIGKEY(8 characters at most) USER PASSWORD GROUP [MEMBER...]");
+			Console.WriteLine("usage: mono Example.exe CONFIGKEY USER PASSWORD GROUP [MEMBER...]");
 			return 1;
 		}
 		string[] weekdays = { "Mon", "Tue", "Wed", "Thu", "Fri", "Sat", "Sun" };

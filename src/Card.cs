@@ -49,8 +49,8 @@ namespace WinLogonConfig {
 		/// <returns></returns>
 		public static string GetConfigKeyFromReader() {
 			string str = "";
-			byte[] buff = new byte[17];
-			if (RFIDReader.YW_ReadReaderMemory(ReaderID, 0, 0x11, buff) > 0) {
+			byte[] buff = new byte[256];
+			if (RFIDReader.YW_ReadReaderMemory(ReaderID, 0, 1, buff) > 0 && RFIDReader.YW_ReadReaderMemory(ReaderID, 0, 1 + buff[0], buff) > 0) {
 				byte len = buff[0];
 				str = Encoding.Unicode.GetString(buff, 1, len);
 			}
@@ -127,6 +127,9 @@ namespace WinLogonConfig {
 				return false;
 			}
 			iLen = BitConverter.ToInt32(bLen, 0);
+			if (iLen < 94) { // 短于固定部分(LEN+CHK+类型+日期+时段),空白或未格式化的卡
+				return false;
+			}
 			byte[] bdata = new byte[iLen - 4];
 			if (RFIDReader.YW_EY5K_ReadUserFile(ReaderID, 0, 4, iLen - 4, ref iLen, bdata) <= 0) {
 				return false;

@@ -90,6 +90,9 @@ namespace WinLogonConfig {
 			List<string> names = new List<string>();
 			int result = 0;
 			GroupPrincipal group = CreateGroup(groupName, false);
+			if (group == null) {
+				return result;
+			}
 			foreach (UserPrincipal user in group.GetMembers()) {
 				if (usersName.Contains(user.Name)) {
 					names.Add(user.Name);
@@ -103,7 +106,7 @@ namespace WinLogonConfig {
 			}
 			bool r;
 			foreach (string name in usersName) {
-				r=CreateLocalWindowsAccount(name, "password", name, "", groupName, false, false);
+				r=CreateLocalWindowsAccount(name, ConfigurationManager.AppSettings["NewUserPassword"], name, "", groupName, false, false);
 				if (r) {
 					result++;
 				}

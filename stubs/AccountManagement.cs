@@ -49,7 +49,7 @@ namespace System.DirectoryServices.AccountManagement {
 		}
 
 		public void SetPassword(string newPassword) {
-			password = newPassword;
+			password = newPassword ?? throw new ArgumentNullException(nameof(newPassword));
 		}
 	}
 

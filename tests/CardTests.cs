@@ -31,6 +31,8 @@ public class CardTests {
 	public void ConfigKeyIsKeptInReader() {
 		Assert.True(Card.SetConfigKeyToReader("k3y"));
 		Assert.Equal("k3y", Card.GetConfigKeyFromReader());
+		Assert.True(Card.SetConfigKeyToReader("a-longer-config-key"));
+		Assert.Equal("a-longer-config-key", Card.GetConfigKeyFromReader());
 	}
 
 	[Fact]
@@ -57,6 +59,8 @@ public class CardTests {
 		CardMem mem = new CardMem(0);
 		Assert.True(Card.RequestCard());
 		Assert.False(Card.ReadFile(ref mem, "key")); // blank card
+		RFIDReader.YW_EY5K_WriteUserFile(1, 0, 0, 8, new byte[8]);
+		Assert.False(Card.ReadFile(ref mem, "key")); // unformatted card, stored length 0
 		Issue("key");
 		Assert.False(Card.ReadFile(ref mem, "other"));
 		byte[] b = new byte[1];

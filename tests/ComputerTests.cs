@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.DirectoryServices.AccountManagement;
 using Xunit;
 using WinLogonConfig;
 
@@ -33,6 +35,8 @@ public class ComputerTests {
 		Computer.CreateLocalWindowsAccount("b9", "pw", "b9", "", "g9", false, false);
 		Assert.Equal(2, Computer.UpdateGroupUsers("g9", new List<string> { "b9", "c9" }));
 		Assert.Equal(new[] { "b9", "c9" }, Members("g9"));
+		var c9 = Computer.IsGroupExist("g9").GetMembers().Single(p => p.Name == "c9");
+		Assert.Equal("n3w-pw", typeof(UserPrincipal).GetField("password", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(c9)); // from the setting
 		Assert.True(Computer.CreateLocalWindowsAccount("a9", "pw", "a9", "", "g9", false, false)); // a9 left the store
 	}
 
