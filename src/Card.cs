@@ -127,7 +127,7 @@ namespace WinLogonConfig {
 				return false;
 			}
 			iLen = BitConverter.ToInt32(bLen, 0);
-			if (iLen < 94) { // 短于固定部分(LEN+CHK+类型+日期+时段),空白或未格式化的卡
+			if (iLen < 6 + 84 + 4) { // 短于CardMem.ToBytes的固定部分+CHK+LEN,空白或未格式化的卡
 				return false;
 			}
 			byte[] bdata = new byte[iLen - 4];
