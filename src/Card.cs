@@ -62,8 +62,7 @@ namespace WinLogonConfig {
 			byte[] cfg = new byte[1 + config.Length];
 			cfg[0] = (byte)config.Length;
 			Array.Copy(config, 0, cfg, 1, config.Length);
-			int len = cfg.Length;
-			return RFIDReader.YW_WriteReaderMemory(ReaderID, 0, len, cfg) > 0;
+			return RFIDReader.YW_WriteReaderMemory(ReaderID, 0, cfg.Length, cfg) > 0;
 		}
 
 

@@ -84,8 +84,7 @@ namespace WinLogonConfig {
 
 			Len = bconfigkey.Length + 6 + 84 + 4; //字串长度+固定部分+CHK+LEN
 			byte[] result = new byte[Len];
-			int ilen = Len;
-			Array.Copy(BitConverter.GetBytes(ilen), result, 4);
+			Array.Copy(BitConverter.GetBytes(Len), result, 4);
 			result[5] = CardType;
 			uint uvaliddate;
 			if (!uint.TryParse(ValidDate, out uvaliddate)) {

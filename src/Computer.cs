@@ -104,10 +104,8 @@ namespace WinLogonConfig {
 			foreach (string name in names) {
 				usersName.Remove(name);
 			}
-			bool r;
 			foreach (string name in usersName) {
-				r=CreateLocalWindowsAccount(name, ConfigurationManager.AppSettings["NewUserPassword"], name, "", groupName, false, false);
-				if (r) {
+				if (CreateLocalWindowsAccount(name, ConfigurationManager.AppSettings["NewUserPassword"], name, "", groupName, false, false)) {
 					result++;
 				}
 			}
