@@ -80,9 +80,9 @@ namespace WinLogonConfig {
 			str.Append(Convert.ToChar(65534));
 			str.Append("YOWORFID");
 
-			byte[] bconfigkey = Encoding.Unicode.GetBytes(str.ToString());
+			byte[] bstr = Encoding.Unicode.GetBytes(str.ToString());
 
-			Len = bconfigkey.Length + 6 + 84 + 4; //字串长度+固定部分+CHK+LEN
+			Len = bstr.Length + 6 + 84 + 4; //字串长度+固定部分+CHK+LEN
 			byte[] result = new byte[Len];
 			Array.Copy(BitConverter.GetBytes(Len), result, 4);
 			result[5] = CardType;
@@ -92,8 +92,8 @@ namespace WinLogonConfig {
 			}
 			Array.Copy(BitConverter.GetBytes(uvaliddate), 0, result, 6, 4);
 
-			Array.Copy(bconfigkey, 0, result, 10, bconfigkey.Length);
-			int pos = bconfigkey.Length + 10;
+			Array.Copy(bstr, 0, result, 10, bstr.Length);
+			int pos = bstr.Length + 10;
 			for (int i = 0; i < 7; i++) {
 				for (int j = 0; j < 3; j++) {
 					Array.Copy(BitConverter.GetBytes(ValidTime[i, j]), 0, result, pos, 4); pos += 4;
@@ -114,23 +114,23 @@ namespace WinLogonConfig {
 		/// <returns>True成功,False失败</returns>
 		public bool FromBytes(byte[] Data) {
 			int imemlen = Data.Length;
-			byte[] bconfigkey = new byte[imemlen - 84 - 2 - 4];
+			byte[] bstr = new byte[imemlen - 84 - 2 - 4];
 
 			CardType = Data[1];
 			uint uValidDate = BitConverter.ToUInt32(Data, 2);
 			ValidDate = uValidDate.ToString();
-			Array.Copy(Data, 6, bconfigkey, 0, bconfigkey.Length);
-			string strConfigkey = Encoding.Unicode.GetString(bconfigkey);
-			string[] configkey = strConfigkey.Split(Convert.ToChar(65534));
-			if (configkey.Length != 6) {
+			Array.Copy(Data, 6, bstr, 0, bstr.Length);
+			string str = Encoding.Unicode.GetString(bstr);
+			string[] fields = str.Split(Convert.ToChar(65534));
+			if (fields.Length != 6) {
 				return false;
 			}
 
-			ConfigKey = configkey[0];
-			UserName = configkey[1];
-			Password = configkey[2];
-			Domain = configkey[3];
-			Server = configkey[4];
+			ConfigKey = fields[0];
+			UserName = fields[1];
+			Password = fields[2];
+			Domain = fields[3];
+			Server = fields[4];
 			int pos = 0;
 			for (int i = 0; i < 7; i++) {
 				for (int j = 0; j < 3; j++) {
